@@ -15,6 +15,7 @@ public class MyMaterial : MonoBehaviour
 		Rope,
 		Other,
 		Steel,
-		Chease
+		Chease,
+		rubber
 	}
 }

@@ -181,7 +181,7 @@ public class Advertising : MonoBehaviour, AppodealAds.Unity.Common.IInterstitial
 		showEnded = false;
 		if (CheckRewardedAd())
 		{
-			Appodeal.show(Appodeal.NON_SKIPPABLE_VIDEO);
+			Appodeal.show(Appodeal.REWARDED_VIDEO);
 		}
 		else
 		{
@@ -191,7 +191,7 @@ public class Advertising : MonoBehaviour, AppodealAds.Unity.Common.IInterstitial
 	
 	public bool CheckRewardedAd ()
 	{
-		return Appodeal.isLoaded(Appodeal.NON_SKIPPABLE_VIDEO) && (lastDate < System.DateTime.Now.AddDays(-0.03));
+		return Appodeal.isLoaded(Appodeal.REWARDED_VIDEO) && (lastDate < System.DateTime.Now.AddDays(-0.03));
 	}
 	
 	public bool IsShowEnded ()

@@ -46,6 +46,12 @@ public class GlobalCtrl : MonoBehaviour
     public float test;
 
     bool[] pauseSource = new bool[5]; // 0 = game start, 1 = money shop, 2 = block bomb, 3 = drug, 4 = broken asteroid
+    public static class PauseFlags
+    {
+        public const int StartMenu = 0;
+        public const int GameMenu = 2;
+    }
+
     float timeScaleTarget = 1f;
 
     [Range(0f, 2f)]
@@ -130,6 +136,8 @@ public class GlobalCtrl : MonoBehaviour
             difficultLevel = PlayerPrefs.GetInt("Difficult", 1);
             controlType = PlayerPrefs.GetInt("ControlType", 0);
             platformSpeed = PlayerPrefs.GetInt("PlatformSpeed", 1);
+            startsCounter = PlayerPrefs.GetInt("StartsCounter", 0) + 1;
+            PlayerPrefs.SetInt("StartsCounter", startsCounter);
 
             Invoke("EnableUI", 2.0f);
         }
@@ -475,7 +483,7 @@ public class GlobalCtrl : MonoBehaviour
         }
     }
 
-    int lastSavedCoinsPlusTwo;
+    int lastSavedCoinsPlusTwo = 2;
 
     public void UpdateStars(int lvl, byte star, float time, int addCoins, int debuffs, int ants, int bugs, int spiders)
     {
