@@ -45,6 +45,23 @@ public abstract class GameTest : IDisposable
 
     protected static void Wait(float seconds) => Host.Run(seconds);
 
+    /// <summary>Opens level n by Play, as after n was last played (the levels before it need not be won); waits for its start dialog.</summary>
+    protected static void StartLevel(int n)
+    {
+        PlayerPrefs.SetInt("LastPlayedLvl", n);
+        Click("Play");
+        Wait(1f);
+        Assert.Equal(n + 1, Host.ActiveScene);
+    }
+
+    /// <summary>Runs the game until cond holds (looked at every tenth of a second), at most seconds; tells whether it held.</summary>
+    protected static bool WaitUntil(Func<bool> cond, float seconds)
+    {
+        for (float t = 0f; t < seconds && !cond(); t += 0.1f)
+            Wait(0.1f);
+        return cond();
+    }
+
     protected static void Click(string name) => Assert.True(Host.Click(name), "no active button " + name);
 
     protected static bool Shown(string name) => GameObject.Find(name) != null;

@@ -247,12 +247,14 @@ namespace UnityEngine
 
         internal override void Tick(float deltaTime, float unscaledDeltaTime)
         {
-            State next = states.FirstOrDefault(s => s != current && s.parameter != null
-                && (s.whenTrue ? GetBool(s.parameter) : !GetBool(s.parameter) && previous.TryGetValue(s.parameter, out bool was) && was));
-            foreach (State s in states.Where(s => s.parameter != null))
-                previous[s.parameter] = GetBool(s.parameter);
+            // A one-shot state plays to its end; a bool that turned meanwhile is seen when it has ended.
             bool busy = current != null && !current.loop && !finished;
-            if (next != null && !busy)
+            State next = busy ? null : states.FirstOrDefault(s => s != current && s.parameter != null
+                && (s.whenTrue ? GetBool(s.parameter) : !GetBool(s.parameter) && previous.TryGetValue(s.parameter, out bool was) && was));
+            if (!busy)
+                foreach (State s in states.Where(s => s.parameter != null))
+                    previous[s.parameter] = GetBool(s.parameter);
+            if (next != null)
                 Enter(next);
             else if (current != null && (current.loop || finished) && !Holds(current))
                 Enter(null);
