@@ -412,7 +412,7 @@ namespace Example
             mb.pullMethods.AddPersistentListener(f, "TurnOff");
             mb.pullMethods.AddPersistentListener(sort, "ChangeSortOrder", 10);
 
-            Box(Go("Blades", fan.transform, new Vector3(0.4f, 0f, 0f)), 0.1f, 0.6f, true);
+            Box(Go("Blades", fan.transform, new Vector3(0.4f, 0f, 0f)), 0.1f, 0.6f, true).gameObject.layer = IgnoreRaycast;
 
             GameObject pusher = Sprite("Pusher", fan.transform, new Vector3(0.6f, 1.1f, 0f));
             Body(pusher, 0f, 1.5f, 3f);

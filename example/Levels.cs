@@ -290,7 +290,7 @@ namespace Example
                 c.isTrigger = true;
                 go.AddComponent<Animator>()
                     .AddState(Clip("Move", 0.5f), "Move", loop: true)
-                    .AddState(Clip("Die", 1f), "Die", resetParameter: false);
+                    .AddState(Clip("Die", 1f), "Die");
                 Sounds(go, 0.7f, 0f, Sound("spider squashed", 0.5f));
                 go.AddComponent<Spider>();
                 Go("Sensor", go.transform, new Vector3(0.25f, 0f, 0f));
