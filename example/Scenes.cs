@@ -114,10 +114,8 @@ namespace Example
 
             ctrl.disablerUI = Ui("UIDisabler", g.transform, typeof(Canvas), typeof(Image));
 
-            // The on-screen log is a debug overlay: its text is kept but not drawn.
             GameObject log = Ui("OnScreenLog", g.transform, typeof(Canvas), typeof(OnScreenLog));
             Text logText = Label("LogText", log.transform);
-            logText.enabled = false;
             log.GetComponent<OnScreenLog>().logText = logText;
 
             Go("Localizer", g.transform, typeof(Localizer)).GetComponent<Localizer>().font = new Font("BugsFont");
