@@ -66,13 +66,10 @@ namespace UnityEngine
         internal static Vector3 mouse;
 
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKey(KeyCode key) => down.Contains(key);
         public static float GetAxis(string axisName) => axisName == "Horizontal" ? horizontal : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         public static bool GetMouseButton(int button) => button == 0 && mouseHeld;
         public static Vector3 mousePosition => mouse;
         public static Touch[] touches => touchList.ToArray();
-        public static int touchCount => touchList.Count;
         public static Touch GetTouch(int index) => touchList[index];
 
         internal static void EndFrame()
@@ -124,8 +121,6 @@ namespace UnityEngine
         }
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void SetInt(string key, int value) => Set(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         public static void SetFloat(string key, float value) => Set(key, value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
         public static void SetString(string key, string value) => Set(key, value);
@@ -160,9 +155,7 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Host.Log(message?.ToString() ?? "Null");
-        public static void LogWarning(object message) => Host.Log("Warning: " + message);
         public static void LogError(object message) => Host.Log("Error: " + message);
-        public static void LogException(Exception e) => Host.Log("Exception: " + e);
     }
 
     public static class JsonUtility
@@ -176,7 +169,6 @@ namespace UnityEngine
     {
         public static Object Load(string path) => Host.prefabs.TryGetValue(path, out Object o) ? o : null;
         public static Object Load(string path, Type systemTypeInstance) => Load(path) is Object o && systemTypeInstance.IsInstanceOfType(o) ? o : null;
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
     }
 
     public static class Gizmos
@@ -189,11 +181,9 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float orthographicSize = 5f;
         public static Camera main => GameObject.FindGameObjectsWithTag("MainCamera").Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null);
         // The host gives input in world coordinates: the screen maps onto the world one to one.
         public Vector3 ScreenToWorldPoint(Vector3 position) => position;
-        public Vector3 WorldToScreenPoint(Vector3 position) => position;
     }
 
     public class AsyncOperation : YieldInstruction

@@ -17,7 +17,7 @@ namespace UnityEngine
         {
             internal MonoBehaviour owner;
             internal string method;
-            internal float time, repeat;
+            internal float time;
         }
 
         internal static readonly List<GameObject> roots = new List<GameObject>();
@@ -380,9 +380,9 @@ namespace UnityEngine
 
         static object DefaultOf(Type t) => t.IsValueType ? Activator.CreateInstance(t) : null;
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time)
         {
-            invokes.Add(new Invocation { owner = owner, method = method, time = Time.time + time, repeat = repeat });
+            invokes.Add(new Invocation { owner = owner, method = method, time = Time.time + time });
         }
 
         static void RunInvokes()
@@ -391,17 +391,9 @@ namespace UnityEngine
             {
                 if (!invokes.Contains(i) || i.time > Time.time)
                     continue;
-                if (i.repeat > 0)
-                    i.time += i.repeat;
-                else
-                    invokes.Remove(i);
-                if (i.owner)
-                {
-                    if (!Call(i.owner, i.method, null, false))
-                        Debug.LogError("Trying to Invoke method: " + i.owner.GetType().Name + "." + i.method + " couldn't be called.");
-                }
-                else
-                    invokes.Remove(i);
+                invokes.Remove(i);
+                if (i.owner && !Call(i.owner, i.method, null, false))
+                    Debug.LogError("Trying to Invoke method: " + i.owner.GetType().Name + "." + i.method + " couldn't be called.");
             }
         }
 
@@ -409,7 +401,7 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { owner = owner, methodName = routine?.GetType().Name };
+            var co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             if (!owner.gameObject.activeInHierarchy)
             {

@@ -36,7 +36,6 @@ namespace UnityEngine
         public void Stop() => playing = paused = false;
         public void Pause() => paused = playing;
         public void UnPause() => paused = false;
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 
         internal override void OnHostEnable()
         {
@@ -131,12 +130,6 @@ namespace UnityEngine
             left = clip?.length ?? 0;
             return clip != null;
         }
-        public bool Play(string name)
-        {
-            clip = GetClip(name) ?? clip;
-            return Play();
-        }
-        public void Stop() => current = null;
         internal override void OnHostEnable()
         {
             if (playAutomatically && clip != null)
@@ -211,17 +204,9 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => parameters[name] = value;
         public void SetBool(int id, bool value) => SetBool(NameOf(id), value);
         public bool GetBool(string name) => name != null && parameters.TryGetValue(name, out object v) && v is bool b && b;
-        public bool GetBool(int id) => GetBool(NameOf(id));
         public void SetFloat(string name, float value) => parameters[name] = value;
         public void SetFloat(int id, float value) => SetFloat(NameOf(id), value);
         public float GetFloat(string name) => parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;
-        public float GetFloat(int id) => GetFloat(NameOf(id));
-        public void SetInteger(string name, int value) => parameters[name] = value;
-        public void SetInteger(int id, int value) => SetInteger(NameOf(id), value);
-        public void SetTrigger(string name) => parameters[name] = true;
-        public void SetTrigger(int id) => SetTrigger(NameOf(id));
-
-        public void Play(string stateName) => Enter(states.FirstOrDefault(s => s.clip.name == stateName));
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo
         {
@@ -298,7 +283,6 @@ namespace UnityEngine.Audio
             values[name] = value;
             return true;
         }
-        public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
     }
 
     public class AudioMixerSnapshot : Object
