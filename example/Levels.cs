@@ -169,6 +169,8 @@ namespace Example
             return b;
         }
 
+        static readonly PhysicsMaterial2D Bouncy = new PhysicsMaterial2D { name = "Bouncy", bounciness = 1f };
+
         /// <summary>A ball: children 0 the body (trail; its child 0 the sprite), 1 contact burst, 2 blast burst.
         /// hits: how many brick hits before it turns back into the rubber ball (0: never).</summary>
         static GameObject Ball(string name, Transform parent, Vector3 pos, BallScript.BallType type, float power, int hits, GameObject rubber)
@@ -179,6 +181,7 @@ namespace Example
             rb.gravityScale = 0f;
             rb.mass = 1f;
             go.GetComponent<CircleCollider2D>().radius = 0.15f;
+            go.GetComponent<CircleCollider2D>().sharedMaterial = Bouncy;
             go.GetComponent<Animator>().AddState(Clip("Bounce", 0.2f), "Bounce");
             Sounds(go, 0.3f, 0.05f, Sound("ball hit 1", 0.2f), Sound("ball hit 2", 0.2f), Sound("ball hit 3", 0.2f));
             GameObject body = Go("Body", go.transform, typeof(TrailRenderer));

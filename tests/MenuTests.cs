@@ -14,6 +14,7 @@ public class MenuTests : GameTest
         Assert.Contains(log, l => l.StartsWith("Buddy on lvl "));
         Assert.True(Global.GetAuthState());
         Assert.True(Global.GetComponents<AudioSource>()[0].isPlaying);
+        Assert.False(Global.disablerUI.activeSelf);
         Assert.False(Shown("RateUs"));
         NoErrors();
     }

@@ -66,9 +66,15 @@ namespace UnityEngine
         public int GetContacts(ContactPoint2D[] contacts) => Physics2D.CopyContacts(this, contacts);
     }
 
+    public class PhysicsMaterial2D : Object
+    {
+        public float bounciness { get; set; }
+    }
+
     public class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
+        public PhysicsMaterial2D sharedMaterial { get; set; }
         public Vector2 offset { get; set; }
         public Rigidbody2D attachedRigidbody => gameObject.GetComponentInParent<Rigidbody2D>();
 
@@ -729,7 +735,7 @@ namespace UnityEngine
                 bool trigger = s.collider.isTrigger || o.collider.isTrigger;
                 if (!trigger && sep < -Slop)
                 {
-                    Push(b, o.body, -sep, n);
+                    Push(b, o.body, -sep, n, Mathf.Max(s.collider.sharedMaterial?.bounciness ?? 0f, o.collider.sharedMaterial?.bounciness ?? 0f));
                     sep = Separation(s, o, out n, out p);
                 }
                 if (sep <= Skin)
@@ -757,9 +763,9 @@ namespace UnityEngine
             touching.Add((s, o, BoundsOverlap(s, o)));
         }
 
-        // Pushes a (and b, by their masses) apart along n, the normal from b towards a, and stops them along it.
-        // Balls bounce in their own OnCollisionEnter2D from the velocity saved in FixedUpdate (BallScript.prevRbVelo), so stopping them here is enough.
-        static void Push(Body a, Body b, float depth, Vector2 n)
+        // Pushes a (and b, by their masses) apart along n, the normal from b towards a, and stops them along it,
+        // or with a bouncy material sends them back (bounce 1: as fast as they came).
+        static void Push(Body a, Body b, float depth, Vector2 n, float bounce)
         {
             float wa = Weight(a), wb = Weight(b), w = wa + wb;
             if (w <= 0f)
@@ -770,9 +776,9 @@ namespace UnityEngine
             float vn = Vector2.Dot(a.rb.velocity - vb, n);
             if (vn >= 0f)
                 return;
-            a.rb.velocity -= n * (vn * wa / w);
+            a.rb.velocity -= n * (vn * (1f + bounce) * wa / w);
             if (wb > 0f)
-                b.rb.velocity += n * (vn * wb / w);
+                b.rb.velocity += n * (vn * (1f + bounce) * wb / w);
         }
 
         // TargetJoint2D pins its body at the target; HingeJoint2D keeps its body at the anchor's distance from
