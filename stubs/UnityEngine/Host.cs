@@ -34,8 +34,6 @@ namespace UnityEngine
 
         /// <summary>Where log lines go (Debug.Log, print, errors).</summary>
         public static Action<string> Log = Console.WriteLine;
-        /// <summary>Exceptions thrown by the game's scripts; Unity logs them and goes on.</summary>
-        public static readonly List<Exception> Errors = new List<Exception>();
         public static bool QuitRequested { get; internal set; }
         public static int ActiveScene { get; private set; } = -1;
 
@@ -171,7 +169,6 @@ namespace UnityEngine
             pendingScene = -1;
             ActiveScene = -1;
             QuitRequested = false;
-            Errors.Clear();
             fixedTimeLeft = 0;
             Time.Reset();
             Input.Reset();
@@ -372,7 +369,6 @@ namespace UnityEngine
             }
             catch (TargetInvocationException e)
             {
-                Errors.Add(e.InnerException);
                 Debug.LogError(e.InnerException.GetType().Name + ": " + e.InnerException.Message + " (" + mb.GetType().Name + "." + name + ")\n" + e.InnerException.StackTrace);
             }
             return true;
@@ -444,7 +440,6 @@ namespace UnityEngine
                 }
                 catch (Exception e)
                 {
-                    Errors.Add(e);
                     Debug.LogError(e.GetType().Name + ": " + e.Message + " (coroutine of " + co.owner.GetType().Name + ")\n" + e.StackTrace);
                     co.done = true;
                     break;
