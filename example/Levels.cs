@@ -469,13 +469,7 @@ namespace Example
             SpiderSpawner ss = spiders.GetComponent<SpiderSpawner>();
             ss.spiderPrefab = MakeSpider();
             ss.maxPopulation = 0;
-            ss.minSpawnTime = 4f;
-            ss.maxSpawnTime = 9f;
-            ss.minX = -2.6f;
-            ss.maxX = 2.6f;
-            ss.minY = -1.5f;
-            ss.maxY = 3.5f;
-            ss.enabled = false;      // the content builder enables it (and sets maxPopulation) where spiders live
+            ss.enabled = false;      // the content builder enables it, with its population, times and area, where spiders live
             l.spiders = spiders.transform;
 
             // The arrows shown before the bricks move down.
