@@ -532,7 +532,7 @@ namespace Example
             GameObject gun = Go("Gun", platform.transform, typeof(Animator), typeof(AudioSource), typeof(SortingGroup), typeof(GunControl));
             Quiet(gun);
             gun.GetComponent<Animator>()
-                .AddState(Clip("GunFire", 0.25f).Event("SpawnBullet", 0).Event("SpawnBullet", 1), "Fire", loop: true)
+                .AddState(Clip("GunFire", 0.25f).Event("SpawnBullet", 0).Event("SpawnBullet", 1), "Fire", loop: true, speedParameter: "FireRate")
                 .AddState(Clip("GunHide", 0.3f).Event("AnimHideSound"), "Fire", whenTrue: false);
             GunControl gc = gun.GetComponent<GunControl>();
             gc.mxaNumOfBullets = 12;

@@ -231,7 +231,7 @@ public class GameControl : MonoBehaviour
         if (gameRunned)
         {
             playTime += Time.deltaTime;
-            if (brickMoveCount > 0)
+            if (brickMoveActCount > 0)
             {
                 if (brickMoveActTime > 0)
                 {
@@ -244,7 +244,7 @@ public class GameControl : MonoBehaviour
                 else
                 {
                     brickMoveActTime = brickMoveTime;
-                    brickMoveCount--;
+                    brickMoveActCount--;
                     downArrows.HideArrows();
                     bricks.MoveBrick(brickMoveDelta);
                 }
@@ -413,8 +413,8 @@ public class GameControl : MonoBehaviour
 
         ballsLeft.Respawn();
         player.Respawn();
-        bricks.Respawn(infinityGame);
         bosses.Respawn(infinityGame);
+        bricks.Respawn(infinityGame);
 
         StateChanged();
         TakeNewBall();

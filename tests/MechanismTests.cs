@@ -124,9 +124,10 @@ public class MechanismTests : InPlayTest
     }
 
     [Fact]
-    public void BricksMoveDownARowAfterTheArrowsShow()
+    public void BricksMoveDownARowAfterTheArrowsShowAndAgainInANewGame()
     {
         StartLevel(4);
+        Game.brickMoveCount = 1;
         Serve();
         Animator arrows = UnityEngine.Object.FindObjectOfType<DownArrowsCtrl>().GetComponent<Animator>();
         Transform brick = UnityEngine.Object.FindObjectsOfType<BrickScript>().First(b => b.transform.position.y > 3.5f).transform;
@@ -136,5 +137,10 @@ public class MechanismTests : InPlayTest
         Assert.Equal(y, brick.position.y, 2);
         Assert.True(WaitUntil(() => arrows.GetCurrentAnimatorStateInfo(0).IsName("ArrowsHide"), 1f));
         Assert.True(WaitUntil(() => Mathf.Abs(brick.position.y - (y + Game.brickMoveDelta.y)) < 0.02f, 1.5f));
+
+        EndLevel();
+        Click("TryAgain");
+        Serve();
+        Assert.True(WaitUntil(() => Mathf.Abs(brick.position.y - (y + Game.brickMoveDelta.y)) < 0.02f, Game.brickMoveTime + 1.5f));
     }
 }

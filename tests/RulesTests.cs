@@ -248,5 +248,12 @@ public class BossRulesTests : LevelTest
         }
         Assert.Equal(0, Bosses.GetBossesLeft());
         Assert.True(WaitUntil(() => Shown("WonHolder"), 2f));
+
+        Wait(3f);
+        Click("TryAgain");
+        Wait(1f);
+        Assert.False(Shown("WonHolder"));
+        Assert.True(Shown("Start"));
+        Assert.Equal(all, Bosses.GetBossesLeft());
     }
 }

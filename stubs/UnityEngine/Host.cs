@@ -72,6 +72,7 @@ namespace UnityEngine
             fixedTimeLeft += Time.deltaTime;
             while (fixedTimeLeft >= Time.fixedDeltaTime)
             {
+                RunStarts();
                 fixedTimeLeft -= Time.fixedDeltaTime;
                 Time.inFixedStep = true;
                 Time.fixedTime += Time.fixedDeltaTime;
