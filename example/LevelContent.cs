@@ -365,7 +365,7 @@ namespace Example
             FreeBalk(l);
             Balks(l);
             for (int i = 0; i < fields; i++)
-                TriggerField(l, i == 0 ? -1.5f : 1.5f, i);
+                TriggerField(l, i == 0 ? -1.5f : 0f, i);
         }
 
         /// <summary>A fan on the left wall blowing right: child 0 its flow (a grate collider, solid while the fan is off,
@@ -555,7 +555,7 @@ namespace Example
             GameObject block = Sprite("TriggerBlock" + (index + 1), l.other, Vector3.zero, typeof(TriggerBlock));
             At(block, x, -0.65f);
             block.tag = "TriggerBlock";
-            Body(block, 0f, 2f, 4f);
+            Body(block, 0f, 10f, 4f);
             Box(block, 0.6f, 0.6f, false);
         }
 

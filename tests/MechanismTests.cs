@@ -25,7 +25,7 @@ public class MechanismTests : InPlayTest
         Wait(1f);
         Assert.False(Shown("WonHolder"));
 
-        Throw(new Vector2(1.5f, -1.6f), new Vector2(0f, 8f));
+        Throw(new Vector2(0f, -1.6f), new Vector2(0f, 8f));
         Assert.True(WaitUntil(() => Shown("WonHolder"), 5f));
     }
 
