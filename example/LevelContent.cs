@@ -418,9 +418,8 @@ namespace Example
             Body(pusher, 0f, 1.5f, 3f);
             Box(pusher, 0.4f, 0.4f, false);
             pusher.AddComponent<ButtonPusher>();
-            // HoldPos adds D * (previous error - error), which is D times the step's motion: a negative D damps it
             HoldPos hold = pusher.AddComponent<HoldPos>();
-            hold.paramPD = new HoldPos.PDParam { P = 40f, D = -100f };
+            hold.paramPD = new HoldPos.PDParam { P = 40f, D = 100f };
             pusher.AddComponent<ColliderIgnore>().objs = new[] { fan };
         }
 
@@ -592,7 +591,9 @@ namespace Example
 
         static AudioSource Quiet(GameObject go)
         {
-            AudioSource a = go.GetComponent<AudioSource>() ?? go.AddComponent<AudioSource>();
+            AudioSource a = go.GetComponent<AudioSource>();
+            if (a == null)
+                a = go.AddComponent<AudioSource>();
             a.playOnAwake = false;
             return a;
         }
@@ -619,7 +620,9 @@ namespace Example
 
         static Rigidbody2D Body(GameObject go, float gravity, float mass, float drag)
         {
-            Rigidbody2D rb = go.AddComponent<Rigidbody2D>();
+            Rigidbody2D rb = go.GetComponent<Rigidbody2D>();
+            if (rb == null)
+                rb = go.AddComponent<Rigidbody2D>();
             rb.gravityScale = gravity;
             rb.mass = mass;
             rb.drag = drag;

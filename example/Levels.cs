@@ -68,7 +68,9 @@ namespace Example
 
         static AudioSource Quiet(GameObject go, AudioClip clip = null)
         {
-            AudioSource a = go.GetComponent<AudioSource>() ?? go.AddComponent<AudioSource>();
+            AudioSource a = go.GetComponent<AudioSource>();
+            if (a == null)
+                a = go.AddComponent<AudioSource>();
             a.playOnAwake = false;
             a.clip = clip;
             return a;
@@ -76,7 +78,9 @@ namespace Example
 
         static ParticleSystem Particles(GameObject go, float duration)
         {
-            ParticleSystem ps = go.GetComponent<ParticleSystem>() ?? go.AddComponent<ParticleSystem>();
+            ParticleSystem ps = go.GetComponent<ParticleSystem>();
+            if (ps == null)
+                ps = go.AddComponent<ParticleSystem>();
             ps.duration = duration;
             return ps;
         }
@@ -107,7 +111,9 @@ namespace Example
         static PlaySoundScript Sounds(GameObject go, float baseVolume, float volumePerParam, params AudioClip[] clips)
         {
             Quiet(go);
-            PlaySoundScript pss = go.GetComponent<PlaySoundScript>() ?? go.AddComponent<PlaySoundScript>();
+            PlaySoundScript pss = go.GetComponent<PlaySoundScript>();
+            if (pss == null)
+                pss = go.AddComponent<PlaySoundScript>();
             pss.baseVolume = baseVolume;
             pss.volumePerParam = volumePerParam;
             pss.basePitch = 1f;
@@ -145,7 +151,9 @@ namespace Example
 
         static Canvas UiCanvas(GameObject go, int order)
         {
-            Canvas c = go.GetComponent<Canvas>() ?? go.AddComponent<Canvas>();
+            Canvas c = go.GetComponent<Canvas>();
+            if (c == null)
+                c = go.AddComponent<Canvas>();
             c.sortingOrder = order;
             return c;
         }

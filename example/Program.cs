@@ -31,7 +31,7 @@ namespace Example
             string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (w.Length == 0)
                 return true;
-            float F(int i) => float.Parse(w[i], CultureInfo.InvariantCulture);
+            bool F(int i, out float f) => float.TryParse(w[i], NumberStyles.Float, CultureInfo.InvariantCulture, out f);
             switch (w[0])
             {
                 case "click" when w.Length > 1:
@@ -44,16 +44,16 @@ namespace Example
                 case "hold" when w.Length > 1:
                     Host.HoldHorizontal(w[1] == "left" ? -1f : w[1] == "right" ? 1f : 0f);
                     return true;
-                case "touch" when w.Length > 2:
-                    Host.Touch(new Vector2(F(1), F(2)));
+                case "touch" when w.Length > 2 && F(1, out float x) && F(2, out float y):
+                    Host.Touch(new Vector2(x, y));
                     Host.Step(1f / 30f);
                     return true;
                 case "release":
                     Host.Release();
                     Host.Step(1f / 30f);
                     return true;
-                case "wait" when w.Length > 1:
-                    Host.Run(F(1));
+                case "wait" when w.Length > 1 && F(1, out float seconds):
+                    Host.Run(seconds);
                     return true;
                 case "focus" when w.Length > 1:
                     Host.Focus(w[1] == "on");

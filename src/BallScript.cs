@@ -202,9 +202,9 @@ public class BallScript : MonoBehaviour
                 coll.gameObject.GetComponent<BrickScript>().Detonate(transform.position);
             }
         }
-        dieing = true;
         sr.enabled = false;
         BallChange(prefRubberBall);
+        dieing = true;
     }
 
     public void Unfreeze() {

@@ -162,6 +162,8 @@ public class GameControl : MonoBehaviour
 
     public void WinTriggerPull()
     {
+        winTriggers--;
+
         StateChanged();
     }
 
@@ -533,12 +535,15 @@ public class GameControl : MonoBehaviour
 
         yield return new WaitForSecondsRealtime(1.1f);
 
-        GlobalCtrl.instance.UpdateStars(actLvl, 0, 0, 0, player.GetCathedDebuffs(), SquashedAnts, bosses.GetBossesKilled(), spiders.GetSquashedSpiders());
+        GlobalCtrl.instance.UpdateStars(actLvl, 0, 0, 0, player.GetCathedDebuffs(), SquashedAnts, bosses.GetBossesKilled(), spiders ? spiders.GetSquashedSpiders() : 0);
 
         SquashedAnts = 0;
         bosses.ResetossesKilled();
         player.ResetCathedDebuffs();
-        spiders.ResetSquashedSpiders();
+        if (spiders)
+        {
+            spiders.ResetSquashedSpiders();
+        }
         menuEnable = true;
         yield return null;
     }
@@ -590,12 +595,15 @@ public class GameControl : MonoBehaviour
 
         yield return new WaitForSecondsRealtime(2.6f);
 
-        GlobalCtrl.instance.UpdateStars(actLvl, (byte)levelStars, resultTime, collectedCoins, player.GetCathedDebuffs(), SquashedAnts, bosses.GetBossesKilled(), spiders.GetSquashedSpiders());
+        GlobalCtrl.instance.UpdateStars(actLvl, (byte)levelStars, resultTime, collectedCoins, player.GetCathedDebuffs(), SquashedAnts, bosses.GetBossesKilled(), spiders ? spiders.GetSquashedSpiders() : 0);
 
         SquashedAnts = 0;
         bosses.ResetossesKilled();
         player.ResetCathedDebuffs();
-        spiders.ResetSquashedSpiders();
+        if (spiders)
+        {
+            spiders.ResetSquashedSpiders();
+        }
 
         PlayerPrefs.SetInt("LastPlayedLvl", actLvl + 1);
         menuEnable = true;

@@ -31,7 +31,7 @@ public class HoldPos : MonoBehaviour {
 			transform.position.y;
 
 		rb.AddForce (posError * paramPD.P + 
-			(prevPosError - posError) * paramPD.D);
+			(posError - prevPosError) * paramPD.D);
 
 		prevPosError = posError;
 	}

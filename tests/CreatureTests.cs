@@ -128,6 +128,20 @@ public class BossTests : InPlayTest
     }
 
     [Fact]
+    public void AFlyingBossFacesItsFlightAndDropsItsAttackOnThatSide()
+    {
+        StartLevel(3);
+        BossFlying fly = Boss<BossFlying>("FlyReverse");
+        fly.atackPosShift = new Vector3(0.4f, -0.4f, 0f);
+        fly.Spawn(new Vector3(2.5f, 2f, 0f));
+        Assert.True(WaitUntil(() => fly.transform.localScale.x < 0f, 3f));
+        fly.SpawnAtack();
+        Assert.Equal(fly.transform.position.x - 0.4f, Bonuses.GetComponentsInChildren<Reverse>().Last().transform.position.x, 3);
+        fly.Spawn(Vector3.zero);
+        Assert.Equal(1f, fly.transform.localScale.x);
+    }
+
+    [Fact]
     public void BallsAndBulletsHurtAFlyingBossUntilItFallsApart()
     {
         StartLevel(3);
@@ -212,13 +226,19 @@ public class DebuffTests : InPlayTest
     static float Tilt => Mathf.Min(Platform.eulerAngles.z, 360f - Platform.eulerAngles.z);
 
     [Fact]
-    public void ACaughtFlipperTurnsThePlatformOverOnce()
+    public void ACaughtFlipperTurnsThePlatformOverOnceAndGoesAlsoWithoutItsSound()
     {
         StartLevel(3);
         DropOverPlatform("FlyFlipper");
         Assert.True(WaitUntil(() => Tilt > 90f, 3f));
         Wait(1.5f);
         Assert.True(Tilt < 1f);
+
+        DropOverPlatform("FlyFlipper");
+        Flipper silent = Bonuses.GetComponentInChildren<Flipper>();
+        silent.flippingSound = null;
+        Assert.True(WaitUntil(() => silent == null, 3f));
+        NoErrors();
     }
 
     [Fact]
@@ -293,10 +313,11 @@ public class DebuffTests : InPlayTest
     }
 
     [Fact]
-    public void ANewBallClearsTheDebuffsWhichAreCountedIntoTheSaveWhenTheLevelEnds()
+    public void ANewBallClearsTheDebuffsAndStopsTheGunAndTheDebuffsAreCountedWhenTheLevelEnds()
     {
         StartLevel(1);
         Serve();
+        Player.guns.Fire(1f);
         Player.Snotty(0.33f, 9f);
         Player.ReverseControl(9f);
         Player.ScaleDown(9f);
@@ -307,6 +328,7 @@ public class DebuffTests : InPlayTest
         Wait(0.1f);
         Assert.DoesNotContain(new[] { "SnotDebuff", "ReverseDebuff", "ScaleDownDebuff", "MaggotDebuff", "Snots" }, Shown);
         Assert.Equal(1f, Platform.localScale.x);
+        Assert.False(Player.guns.GetComponent<Animator>().GetBool("Fire"));
         EndLevel();
         Assert.Equal(4, Global.saveData.cathedDebuffs);
     }

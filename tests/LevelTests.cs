@@ -2,6 +2,7 @@
 // platform control, ball and bricks, bonuses, win, lose, pause, the bonus shop, the buddy and ads.
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using GooglePlayGames;
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
@@ -191,6 +192,17 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
+    public void MoreCoinsThanFreeBricksFillEveryFreeBrickWithoutHanging()
+    {
+        StartLevel(1);
+        CoinPlacer placer = UnityEngine.Object.FindObjectOfType<CoinPlacer>();
+        placer.coinsOnLvl = 1000;
+        UnityEngine.Object.Instantiate(placer.gameObject, placer.transform.parent);
+        Assert.True(Task.Run(() => Wait(0.1f)).Wait(10000), "placing more coins than free bricks hangs");
+        Assert.All(Bricks.Where(b => b.breakeble), b => Assert.NotNull(b.transform.GetChild(b.transform.childCount - 2).GetComponent<BonusScript>()));
+    }
+
+    [Fact]
     public void WinningByRealPlayShowsStarsScoreCoinsSavesThemReportsAndGoesOn()
     {
         StartLevel(1);
@@ -311,6 +323,8 @@ public class LevelTests : LevelTest
         Game.testLoose = true;
         Wait(1.5f);
         Assert.True(Shown("FreeBall"));
+        Advertising.instance.onRewardedVideoClosed(false);
+        Assert.False(Advertising.instance.IsRewarded());
     }
 
     [Fact]

@@ -11,7 +11,7 @@ public class MechanismTests : InPlayTest
     static Rigidbody2D Ball => BallsInGame.GetChild(0).GetComponent<Rigidbody2D>();
 
     [Fact]
-    public void ABlockKnockedOntoEachFieldCountsOnceSettledAndTheLastOneWinsTheLevel()
+    public void ABlockKnockedOntoEachFieldCountsWhileSettledAndTheLastOneWinsTheLevelAlsoInANewGame()
     {
         StartLevel(29);
         Serve();
@@ -24,7 +24,16 @@ public class MechanismTests : InPlayTest
         Assert.Equal(first.transform, GameObject.Find("FieldLamp").transform.parent);
         Wait(1f);
         Assert.False(Shown("WonHolder"));
+        block.position += new Vector3(0.3f, 0f, 0f);
+        Assert.True(WaitUntil(() => !first.GetState(), 0.1f));
+        Assert.True(WaitUntil(first.GetState, 1.5f));
+        Assert.False(WaitUntil(() => Shown("WonHolder"), 3f));
 
+        EndLevel();
+        Click("TryAgain");
+        Serve();
+        Throw(new Vector2(-1.5f, -1.6f), new Vector2(0f, 8f));
+        Assert.True(WaitUntil(first.GetState, 3f));
         Throw(new Vector2(0f, -1.6f), new Vector2(0f, 8f));
         Assert.True(WaitUntil(() => Shown("WonHolder"), 5f));
     }

@@ -1,4 +1,5 @@
 // Jobs of the main menu: launch, settings, shops, rate us.
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -29,6 +30,26 @@ public class MenuTests : GameTest
         Assert.Contains(log, l => l.Contains("OpenURL"));
         Launch();
         Assert.False(Shown("RateUs"));
+    }
+
+    [Fact]
+    public void ALaunchAfterTheDeviceLanguageChangedStartsAsUsual()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try
+        {
+            File.Delete(Path.Combine(data, "PlayerPrefs.json"));
+            CultureInfo.CurrentCulture = new CultureInfo("ar-SA");
+            Launch();
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            Launch();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.True(Shown("RateUs"));
+        NoErrors();
     }
 
     [Fact]
@@ -139,12 +160,19 @@ public class ProgressTests : GameTest
     }
 
     [Fact]
-    public void CoinsChangedBehindTheSaveArePutBack()
+    public void CoinsChangedBehindTheSaveArePutBackButNotWhenTheSaveFailed()
     {
         GiveCoins(20);
         Global.saveData.coins = 5000;
         Global.CheckCoins();
         Assert.Equal(20, Global.saveData.coins);
+
+        File.Delete(Path.Combine(data, "SaveGame.dat"));
+        Directory.CreateDirectory(Path.Combine(data, "SaveGame.dat"));
+        GiveCoins(30);
+        Global.CheckCoins();
+        Assert.Equal(30, Global.saveData.coins);
+        Assert.Contains(log, l => l.StartsWith("Error"));
     }
 
     [Fact]
@@ -199,6 +227,9 @@ public class MapTests : GameTest
     {
         Click("Map");
         Wait(0.5f);
+        Host.Focus(false);
+        Host.Focus(true);
+        Assert.True(Global.GetComponents<AudioSource>()[0].isPlaying);
         Click("Back");
         Wait(0.5f);
         Assert.Equal(0, Host.ActiveScene);

@@ -1,5 +1,6 @@
 // The rules the play jobs rest on: GlobalCtrl's score and saved-data merge, brick damage and counts, the win
 // conditions, the infinity level's stars, the platform's debuff timers and the boss counts.
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -229,8 +230,9 @@ public class BossRulesTests : LevelTest
     }, 10f));
 
     [Fact]
-    public void BossesLeftCountsTheUnspawnedAndTheLivingKilledOnesAreCountedAndTheLastWinsAWormLevel()
+    public void BossesLeftCountsTheUnspawnedAndTheLivingKilledOnesAreCountedTheLastWinsAWormLevelAndSpawnPlacesChange()
     {
+        Random.InitState(1);
         StartLevel(2);
         int all = Bosses.transform.childCount;
         Assert.Equal(new[] { all, 0, 0 }, new[] { Bosses.GetBossesLeft(), Bosses.GetBossesInGame(), Bosses.GetBossesKilled() });
@@ -255,5 +257,14 @@ public class BossRulesTests : LevelTest
         Assert.False(Shown("WonHolder"));
         Assert.True(Shown("Start"));
         Assert.Equal(all, Bosses.GetBossesLeft());
+        Bosses.infinityBosses = true;
+        var places = new HashSet<float>();
+        for (int i = 0; i < 8; i++)
+        {
+            Bosses.Spawn();
+            if (i > 0)
+                places.Add(Bosses.transform.GetChild(i % all).position.x);
+        }
+        Assert.True(places.Count > 1, "every later boss comes at the same place");
     }
 }

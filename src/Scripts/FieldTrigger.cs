@@ -15,6 +15,7 @@ public class FieldTrigger : MonoBehaviour {
     {
         block = null;
         triggered = false;
+        prevTriggered = false;
     }
 
 	void FixedUpdate () {

@@ -31,7 +31,7 @@ public class GunControl : MonoBehaviour
         fireHash = Animator.StringToHash("Fire");
         //set the number of bullets
         bullets = new Bullet[mxaNumOfBullets];
-        for (int i = bulletHolder.childCount; i < mxaNumOfBullets; i++)
+        for (int i = 0; i < mxaNumOfBullets; i++)
         {
             bullets[i] = Instantiate(prefBullet, bulletHolder).GetComponent<Bullet>();
             bullets[i].Initialize();
@@ -94,6 +94,7 @@ public class GunControl : MonoBehaviour
     {
         anim.SetBool(fireHash, false);
         fire = false;
+        actFireTime = 0;
         for (int i = 0; i < mxaNumOfBullets; i++)
         {
             bullets[i].Restart();

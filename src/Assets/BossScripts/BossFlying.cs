@@ -130,6 +130,7 @@ public class BossFlying : MonoBehaviour
         gameObject.SetActive(true);
 
         flyVelocity = initVelocity;
+        CheckDirection();
 
         rb.velocity = initVelocity;
 
@@ -141,7 +142,7 @@ public class BossFlying : MonoBehaviour
         Vector3 shift = atackPosShift;
         atacking = false;
 
-        if (transform.rotation.eulerAngles.y > float.Epsilon)
+        if (transform.localScale.x < 0)
         {
             shift.x = -shift.x;
         }

@@ -40,7 +40,7 @@ public class BossSpawn : MonoBehaviour
                         SpawnPlaceNum = 1;
                     }
                 }
-                else if(SpawnPlaceNum == 1 && SpawnPlaceNum == 3)
+                else if(SpawnPlaceNum == 1 || SpawnPlaceNum == 3)
                 {
                     if (spawnRnd >= 0.5f)
                     {

@@ -133,7 +133,7 @@ public class Advertising : MonoBehaviour, AppodealAds.Unity.Common.IInterstitial
 	public void onRewardedVideoClosed(bool finished)
 	{
 		print("Video closed");
-		rewarded = true;
+		rewarded = finished;
 		showEnded = true;
 		lastDate = System.DateTime.Now.AddDays(0.05);
 		PlayerPrefs.SetString("LastDate", lastDate.ToString());

@@ -96,7 +96,7 @@ public class BrickScript : MonoBehaviour
 	void Awake()
 	{
 		colliders = GetComponents<Collider2D>();
-		actFreazeTimer = -1f;
+		actFreazeTimer = 0f;
 	}
 
 	void Start()
@@ -253,6 +253,10 @@ public class BrickScript : MonoBehaviour
 	{
 		Start();
 		smashed = false;
+		if (frozen)
+		{
+			Unfreeze();
+		}
 		frozen = false;
 		chease = false;
 		actFreazeTimer = 0;
@@ -372,6 +376,7 @@ public class BrickScript : MonoBehaviour
 		if (!frozen)
 		{
 			frozen = true;				
+			freezeAnim.SetBool ("Unfreeze", false);
 			freezeAnim.SetBool ("Freeze", true);				
 		}
 	}
@@ -394,12 +399,17 @@ public class BrickScript : MonoBehaviour
 		{
 			material.material = brickMaterial;
 		}
+		else
+		{
+			material.material = MyMaterial.MyMaterialType.Chease;
+		}
 		if (colliders != null) 
 		{
 			colliders[2].enabled = false;
 			colliders[1].enabled = armored;
 			colliders[0].enabled = !armored;
 		}
+		freezeAnim.SetBool ("Freeze", false);
 		freezeAnim.SetBool ("Unfreeze", true);
 	}
 

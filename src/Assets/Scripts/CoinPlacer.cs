@@ -18,6 +18,10 @@ public class CoinPlacer : MonoBehaviour
         for (int i = 0; i < coinsOnLvl; i++)
         {
             bonus = null;
+            if (System.Array.TrueForAll(bricks, b => !b.breakeble || b.transform.GetChild(b.transform.childCount - 2).GetComponent<BonusScript>() != null))
+            {
+                break;
+            }
             do
             {
                 randomBrick = Random.Range(0, bricks.Length);

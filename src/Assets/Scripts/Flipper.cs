@@ -39,7 +39,7 @@ public class Flipper : MonoBehaviour {
 			}
 		}
 
-		if(cathed)
+		if(cathed && flippingSound)
 		{
 			actColor = sr.color;
 			actColor.a = Mathf.Clamp01(1 - sound.time / flippingSound.length);
@@ -57,6 +57,10 @@ public class Flipper : MonoBehaviour {
 				sound.clip = flippingSound;
 				sound.loop = false;
 				sound.Play();
+			}
+			else
+			{
+				sound.Stop();
 			}
 			cathed = true;
 		}

@@ -163,12 +163,12 @@ public class GlobalCtrl : MonoBehaviour
 
         if (!PlayerPrefs.HasKey("FirstTime"))
         {
-            PlayerPrefs.SetString("FirstTime", System.DateTime.Now.ToString());
+            PlayerPrefs.SetString("FirstTime", System.DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture));
             fistTime = System.DateTime.Now;
         }
         else
         {
-            fistTime = DateTime.Parse(PlayerPrefs.GetString("FirstTime", string.Empty));
+            fistTime = DateTime.Parse(PlayerPrefs.GetString("FirstTime", string.Empty), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         if (!PlayerPrefs.HasKey("BuggyLocation"))
@@ -586,7 +586,7 @@ public class GlobalCtrl : MonoBehaviour
             SaveGame.Save<SaveData>("SaveGame.dat", saveData, true, ("YOUR_SAVE_PASSWORD") + SystemInfo.deviceUniqueIdentifier, new SaveGameJsonSerializer(), new SaveGameSimpleEncoder(), System.Text.Encoding.UTF8, SaveGamePath.PersistentDataPath);
         }
         catch (Exception e) {
-            return;
+            Debug.LogError(e);
         }
         lastSavedCoinsPlusTwo = saveData.coins + 2;
         moneyShop.UpdateCoins(saveData.coins);
@@ -1096,7 +1096,7 @@ public class GlobalCtrl : MonoBehaviour
     {
         if (hasFocus)
         {
-            if (GetActLevel() >= 0)
+            if (GetActLevel() > 0)
             {
                 musicSource[1].UnPause(); // level music
             }

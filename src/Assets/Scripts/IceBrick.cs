@@ -21,6 +21,7 @@ public class IceBrick : MonoBehaviour
 		if (!brick.activeSelf)
 		{
 			brick.SetActive(true);
+			anim.SetBool ("Unfreeze", false);
 			anim.SetBool ("Freeze", true);				
 		}
 	}
@@ -29,6 +30,7 @@ public class IceBrick : MonoBehaviour
 	{
 		if (brick.activeSelf)
 		{
+			anim.SetBool ("Freeze", false);
 			anim.SetBool ("Unfreeze", true);
 		}
 	}

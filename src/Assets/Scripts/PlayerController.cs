@@ -198,7 +198,7 @@ public class PlayerController : MonoBehaviour
                         rightScale.x = buttonScale;
                         rightScale.y = buttonScale;
                     }
-                    if (reveseControl)
+                    if (reveseControl && Mathf.Abs(pressPos.x) > touchAreaMid)
                     {
                         targetPositionVector.x = -targetPositionVector.x;
                     }

@@ -124,7 +124,6 @@ public class SettingsScript : MonoBehaviour
     void Update()
     {
         float tergetVolume = musicToggle.isOn ? 0 : -100;
-        actVolume = Mathf.MoveTowards(actVolume, tergetVolume, volumeTowSpeed * Time.deltaTime);
 
         if(Mathf.Abs(arrowTarget.eulerAngles.z - difficultArrow.rotation.eulerAngles.z) > float.Epsilon)
         {
@@ -133,6 +132,7 @@ public class SettingsScript : MonoBehaviour
 
         if(Mathf.Abs(tergetVolume - actVolume) > float.Epsilon)
         {
+            actVolume = Mathf.MoveTowards(actVolume, tergetVolume, volumeTowSpeed * Time.deltaTime);
             GlobalCtrl.instance.audioMixer.SetFloat("MusicVolume", actVolume);
         }
     }
