@@ -171,6 +171,7 @@ public class LevelTests : LevelTest
     [Fact]
     public void CaughtBonusesSplitAndChangeTheBallsPayCoinsAndWidenThePlatform()
     {
+        UnityEngine.Random.InitState(1);
         StartLevel(1);
         Autoplay();
         Click("Start");
