@@ -591,9 +591,7 @@ namespace Example
 
         static AudioSource Quiet(GameObject go)
         {
-            AudioSource a = go.GetComponent<AudioSource>();
-            if (a == null)
-                a = go.AddComponent<AudioSource>();
+            AudioSource a = Need<AudioSource>(go);
             a.playOnAwake = false;
             return a;
         }
@@ -620,9 +618,7 @@ namespace Example
 
         static Rigidbody2D Body(GameObject go, float gravity, float mass, float drag)
         {
-            Rigidbody2D rb = go.GetComponent<Rigidbody2D>();
-            if (rb == null)
-                rb = go.AddComponent<Rigidbody2D>();
+            Rigidbody2D rb = Need<Rigidbody2D>(go);
             rb.gravityScale = gravity;
             rb.mass = mass;
             rb.drag = drag;

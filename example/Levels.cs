@@ -68,9 +68,7 @@ namespace Example
 
         static AudioSource Quiet(GameObject go, AudioClip clip = null)
         {
-            AudioSource a = go.GetComponent<AudioSource>();
-            if (a == null)
-                a = go.AddComponent<AudioSource>();
+            AudioSource a = Need<AudioSource>(go);
             a.playOnAwake = false;
             a.clip = clip;
             return a;
@@ -78,9 +76,7 @@ namespace Example
 
         static ParticleSystem Particles(GameObject go, float duration)
         {
-            ParticleSystem ps = go.GetComponent<ParticleSystem>();
-            if (ps == null)
-                ps = go.AddComponent<ParticleSystem>();
+            ParticleSystem ps = Need<ParticleSystem>(go);
             ps.duration = duration;
             return ps;
         }
@@ -111,9 +107,7 @@ namespace Example
         static PlaySoundScript Sounds(GameObject go, float baseVolume, float volumePerParam, params AudioClip[] clips)
         {
             Quiet(go);
-            PlaySoundScript pss = go.GetComponent<PlaySoundScript>();
-            if (pss == null)
-                pss = go.AddComponent<PlaySoundScript>();
+            PlaySoundScript pss = Need<PlaySoundScript>(go);
             pss.baseVolume = baseVolume;
             pss.volumePerParam = volumePerParam;
             pss.basePitch = 1f;
@@ -151,9 +145,7 @@ namespace Example
 
         static Canvas UiCanvas(GameObject go, int order)
         {
-            Canvas c = go.GetComponent<Canvas>();
-            if (c == null)
-                c = go.AddComponent<Canvas>();
+            Canvas c = Need<Canvas>(go);
             c.sortingOrder = order;
             return c;
         }
