@@ -228,8 +228,8 @@ public class BallScript : MonoBehaviour
             GetComponent<Collider2D>().enabled = false;
             GameObject obj = Instantiate(BallPrefab, transform.position, transform.rotation, transform.parent);
             obj.GetComponent<Rigidbody2D>().velocity = rb.velocity;
-            obj.transform.transform.GetChild(0).rotation = Quaternion.identity;
-            obj.transform.transform.GetChild(0).GetChild(0).rotation = Quaternion.Euler(0f, 0f, 0f);
+            obj.transform.GetChild(0).rotation = Quaternion.identity;
+            obj.transform.GetChild(0).GetChild(0).rotation = Quaternion.Euler(0f, 0f, 0f);
             BallScript bs = obj.GetComponent<BallScript>();
             bs.firstCall = true;
             bs.damageMultiplier += _damageMultAdd;
@@ -252,8 +252,8 @@ public class BallScript : MonoBehaviour
                 objPos.y = transform.position.y + distance * Mathf.Cos(Mathf.Deg2Rad * actAngle) - distance * Mathf.Cos(Mathf.Deg2Rad * flyAngle);
                 GameObject obj = Instantiate(gameObject, objPos, transform.rotation, transform.parent);
                 obj.GetComponent<Rigidbody2D>().velocity = new Vector2(-rb.velocity.magnitude * Mathf.Sin(Mathf.Deg2Rad * actAngle), rb.velocity.magnitude * Mathf.Cos(Mathf.Deg2Rad * actAngle));
-                obj.transform.transform.GetChild(0).rotation = Quaternion.Euler(0f, 0f, actAngle);
-                obj.transform.transform.GetChild(0).GetChild(0).rotation = Quaternion.Euler(0f, 0f, 0f);
+                obj.transform.GetChild(0).rotation = Quaternion.Euler(0f, 0f, actAngle);
+                obj.transform.GetChild(0).GetChild(0).rotation = Quaternion.Euler(0f, 0f, 0f);
                 obj.GetComponent<BallScript>().firstCall = true;
                 actAngle += splitDirection;
             }

@@ -143,7 +143,7 @@ public class GameControl : MonoBehaviour
 
         if (actLvl - 1 == GlobalCtrl.instance.buddyLoacation && GlobalCtrl.instance.saveData.buddyFound == 0)
         {
-            GameObject buddyGO = (GameObject)Instantiate(Resources.Load("Buddy", typeof(GameObject)), transform);
+            Instantiate(Resources.Load("Buddy", typeof(GameObject)), transform);
         }
     }
 
@@ -352,7 +352,7 @@ public class GameControl : MonoBehaviour
             GlobalCtrl.instance.SetLevelMusic(levelMusic);
         }
 
-        ((GameObject)looseMenu.gameObject).GetComponent<LooseMenu>().Hide();
+        looseMenu.Hide();
         
         pauseMenu.Hide();
 
@@ -473,8 +473,8 @@ public class GameControl : MonoBehaviour
                 GlobalCtrl.instance.SetLevelMusic(levelMusic);
             }
 
-            ((GameObject)looseMenu.gameObject).GetComponent<LooseMenu>().Hide();
-            ((GameObject)wonMenu.gameObject).GetComponent<WonMenu>().Hide();
+            looseMenu.Hide();
+            wonMenu.Hide();
 
             StartCoroutine(WaitForAdsAgain());
         }
@@ -530,7 +530,7 @@ public class GameControl : MonoBehaviour
     IEnumerator DelayedLoose()
     {
         menuEnable = false;
-        ((GameObject)looseMenu.gameObject).GetComponent<LooseMenu>().Loose();
+        looseMenu.Loose();
         GlobalCtrl.instance.PauseGame(GlobalCtrl.PauseFlags.StartMenu);
 
         yield return new WaitForSecondsRealtime(1.1f);
@@ -590,7 +590,7 @@ public class GameControl : MonoBehaviour
             }
         }
 
-        ((GameObject)wonMenu.gameObject).GetComponent<WonMenu>().Victory(levelStars, resultTime, prevousScore, actLvl, collectedCoins);
+        wonMenu.Victory(levelStars, resultTime, prevousScore, actLvl, collectedCoins);
         GlobalCtrl.instance.PauseGame(GlobalCtrl.PauseFlags.StartMenu);
 
         yield return new WaitForSecondsRealtime(2.6f);

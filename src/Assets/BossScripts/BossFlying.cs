@@ -188,7 +188,7 @@ public class BossFlying : MonoBehaviour
 
             float shownScaleValue = actHealth / startHealth;
 
-            GameObject ft = Instantiate(floatingDamage, transform.position, Quaternion.identity) as GameObject;
+            GameObject ft = Instantiate(floatingDamage, transform.position, Quaternion.identity);
             ft.GetComponent<FloatTextScript>().Show(shownScaleValue, 0f);
         }
         else if (!dieing)
@@ -233,7 +233,7 @@ public class BossFlying : MonoBehaviour
 
         contactNormal = contactNormal.normalized;
 
-        flyVelocity = (Vector2)(Quaternion.AngleAxis(Random.Range(-80f, 80f), Vector3.forward) * (Vector3)contactNormal * initVelocity.magnitude);
+        flyVelocity = Quaternion.AngleAxis(Random.Range(-80f, 80f), Vector3.forward) * contactNormal * initVelocity.magnitude;
 
 
         CheckDirection();

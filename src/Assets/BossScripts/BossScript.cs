@@ -313,7 +313,7 @@ public class BossScript : MonoBehaviour
                 rb.velocity = new Vector3(0, jVelo, 0);
 
 
-                GameObject ft = Instantiate(floatingDamage, transform.position, Quaternion.identity) as GameObject;
+                GameObject ft = Instantiate(floatingDamage, transform.position, Quaternion.identity);
                 ft.GetComponent<FloatTextScript>().Show(shownScaleValue, 0f);
             }
             else if (!dieing)

@@ -499,10 +499,8 @@ public class GlobalCtrl : MonoBehaviour
     IEnumerator UpdateStarsThread(int lvl, byte star, float time, int addCoins)
     {
         float scoreSumm = 0;
-        int scoreBuf = 0;
-        int prevScore = 0;
-        scoreBuf = GetScore(lvl + 1, star, time);
-        prevScore = GetSavedScore(lvl + 1);
+        int scoreBuf = GetScore(lvl + 1, star, time);
+        int prevScore = GetSavedScore(lvl + 1);
         CheckCoins();
         saveData.coins += addCoins;
         if ((star > saveData.stars[lvl]) || ((star == saveData.stars[lvl]) && (scoreBuf > prevScore)))
@@ -543,7 +541,7 @@ public class GlobalCtrl : MonoBehaviour
 
         if (saveData.times[level] > float.Epsilon)
         {
-            score = (int)(Mathf.Pow((float)saveData.stars[level], 3) / saveData.times[level] * 1200 * Mathf.Pow((float)addP, 1.2f) * diffcultScorePercent[saveData.difficult[level]]);
+            score = (int)(Mathf.Pow(saveData.stars[level], 3) / saveData.times[level] * 1200 * Mathf.Pow(addP, 1.2f) * diffcultScorePercent[saveData.difficult[level]]);
         }
         score = Mathf.Clamp(score, 0, 30000);
         return score;
@@ -560,7 +558,7 @@ public class GlobalCtrl : MonoBehaviour
 
         if (time > float.Epsilon)
         {
-            score = (int)(Mathf.Pow((float)stars, 3) / time * 1200 * Mathf.Pow((float)addP, 1.2f) * diffcultScorePercent[difficultLevel]);
+            score = (int)(Mathf.Pow(stars, 3) / time * 1200 * Mathf.Pow(addP, 1.2f) * diffcultScorePercent[difficultLevel]);
         }
         score = Mathf.Clamp(score, 0, 30000);
         return score;
@@ -595,7 +593,7 @@ public class GlobalCtrl : MonoBehaviour
     }
     public void LoadGameLocal()
     {
-        SaveData dat = new SaveData();
+        SaveData dat;
         try
         {
             dat = SaveGame.Load<SaveData>("SaveGame.dat", saveData, true, ("YOUR_SAVE_PASSWORD") + SystemInfo.deviceUniqueIdentifier, new SaveGameJsonSerializer(), new SaveGameSimpleEncoder(), System.Text.Encoding.UTF8, SaveGamePath.PersistentDataPath);
@@ -891,13 +889,13 @@ public class GlobalCtrl : MonoBehaviour
         if (Social.localUser.authenticated)
         {
             if(debuffs > 0)
-                Achive("ACHIEVEMENT_ID_DEBUFFS", (float)saveData.cathedDebuffs / 150f);
+                Achive("ACHIEVEMENT_ID_DEBUFFS", saveData.cathedDebuffs / 150f);
             if (ants > 0)
-                Achive("ACHIEVEMENT_ID_ANTS", (float)saveData.killedAnts / 50f);
+                Achive("ACHIEVEMENT_ID_ANTS", saveData.killedAnts / 50f);
             if (bugs > 0)
-                Achive("ACHIEVEMENT_ID_BUGS", (float)saveData.killedBugs / 150f);
+                Achive("ACHIEVEMENT_ID_BUGS", saveData.killedBugs / 150f);
             if (spiders > 0)
-                Achive("ACHIEVEMENT_ID_SPIDERS", (float)saveData.killedSpiders / 100f);
+                Achive("ACHIEVEMENT_ID_SPIDERS", saveData.killedSpiders / 100f);
         }
     }
     void CheckTimeAchivements()

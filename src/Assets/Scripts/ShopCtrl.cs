@@ -98,7 +98,7 @@ public class ShopCtrl : MonoBehaviour
             {
                 confNoAds = false;
                 ConfirmationItem.localScale = Vector3.one;
-                confItem = (GameObject)Instantiate(itemForBuying.gameObject, itemForBuying.transform.position, itemForBuying.transform.rotation, ConfirmationItem);
+                confItem = Instantiate(itemForBuying.gameObject, itemForBuying.transform.position, itemForBuying.transform.rotation, ConfirmationItem);
                 confItem.GetComponent<Button>().interactable = false;
                 scaleDistance = confItem.transform.localPosition.magnitude;
                 Confirmation.gameObject.SetActive(true);
@@ -118,7 +118,7 @@ public class ShopCtrl : MonoBehaviour
         {
             confNoAds = true;
             ConfirmationItem.localScale = Vector3.one;
-            confItem = (GameObject)Instantiate(noAds.gameObject, noAds.transform.position, noAds.transform.rotation, ConfirmationItem);
+            confItem = Instantiate(noAds.gameObject, noAds.transform.position, noAds.transform.rotation, ConfirmationItem);
             confItem.GetComponent<Button>().interactable = false;
             scaleDistance = confItem.transform.localPosition.magnitude;
             Confirmation.gameObject.SetActive(true);
