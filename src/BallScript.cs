@@ -74,7 +74,7 @@ public class BallScript : MonoBehaviour
     private int contacts;
     private float actCurSpeedChangeVelo;
     private float multMaxSpeed;
-    private float multMinpeed;
+    private float multMinSpeed;
     private ContactPoint2D lastContact;
     private Vector2 contactNormal;
     private bool testBool;
@@ -135,12 +135,12 @@ public class BallScript : MonoBehaviour
         {
             speedUpTime -= Time.fixedDeltaTime;
             multMaxSpeed = fixedMaxSpeed * speedMultiplier;
-            multMinpeed = fixedMinSpeed * speedMultiplier;
+            multMinSpeed = fixedMinSpeed * speedMultiplier;
         }
         else
         {
             multMaxSpeed = fixedMaxSpeed;
-            multMinpeed = fixedMinSpeed;
+            multMinSpeed = fixedMinSpeed;
         }
 
         if (ballType == BallType.Rubber)
@@ -152,9 +152,9 @@ public class BallScript : MonoBehaviour
             anim.SetFloat(speedPercentHash, 0f);
         }
 
-        if (curSpeed > float.Epsilon && curSpeed < multMinpeed)
+        if (curSpeed > float.Epsilon && curSpeed < multMinSpeed)
         {
-            curSpeed = Mathf.SmoothDamp(curSpeed, multMinpeed, ref actCurSpeedChangeVelo, 0.1f, 4f, Time.fixedDeltaTime);
+            curSpeed = Mathf.SmoothDamp(curSpeed, multMinSpeed, ref actCurSpeedChangeVelo, 0.1f, 4f, Time.fixedDeltaTime);
             rb.velocity = rb.velocity.normalized * curSpeed;
         }
         if (curSpeed > multMaxSpeed)
@@ -236,7 +236,7 @@ public class BallScript : MonoBehaviour
         }
     }
 
-    public void BallSPlit(int num, float splitAngle)
+    public void BallSplit(int num, float splitAngle)
     {
         if (!dieing)
         {

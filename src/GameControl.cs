@@ -482,7 +482,7 @@ public class GameControl : MonoBehaviour
 
     private bool FirstTimeCheck()
     {
-        return GlobalCtrl.instance.fistTime <= DateTime.Now && DateTime.Now.AddDays(-0.03) < GlobalCtrl.instance.fistTime;
+        return GlobalCtrl.instance.firstTime <= DateTime.Now && DateTime.Now.AddDays(-0.03) < GlobalCtrl.instance.firstTime;
     }
 
     IEnumerator WaitForAdsAgain()
@@ -538,7 +538,7 @@ public class GameControl : MonoBehaviour
         GlobalCtrl.instance.UpdateStars(actLvl, 0, 0, 0, player.GetCathedDebuffs(), SquashedAnts, bosses.GetBossesKilled(), spiders ? spiders.GetSquashedSpiders() : 0);
 
         SquashedAnts = 0;
-        bosses.ResetossesKilled();
+        bosses.ResetBossesKilled();
         player.ResetCathedDebuffs();
         if (spiders)
         {
@@ -598,7 +598,7 @@ public class GameControl : MonoBehaviour
         GlobalCtrl.instance.UpdateStars(actLvl, (byte)levelStars, resultTime, collectedCoins, player.GetCathedDebuffs(), SquashedAnts, bosses.GetBossesKilled(), spiders ? spiders.GetSquashedSpiders() : 0);
 
         SquashedAnts = 0;
-        bosses.ResetossesKilled();
+        bosses.ResetBossesKilled();
         player.ResetCathedDebuffs();
         if (spiders)
         {

@@ -60,7 +60,7 @@ public class BossFlying : MonoBehaviour
 
     private bool outOfView;
 
-    private Vector3 SpawPosition;
+    private Vector3 spawnPosition;
 
     [SerializeField]
     private Vector2 flyVelocity;
@@ -70,7 +70,7 @@ public class BossFlying : MonoBehaviour
     private bool prevPaused;
     private bool paused;
 
-    private Vector2 lerpVelocytyTarget;
+    private Vector2 lerpVelocityTarget;
 
 
 
@@ -107,7 +107,7 @@ public class BossFlying : MonoBehaviour
 
         actHealth = startHealth;
 
-        SpawPosition = _position;
+        spawnPosition = _position;
         FlyIn();
     }
 
@@ -124,7 +124,7 @@ public class BossFlying : MonoBehaviour
     void FlyIn()
     {
         flewAway = false;
-        transform.position = SpawPosition;
+        transform.position = spawnPosition;
 
         localCollider.enabled = true;
         gameObject.SetActive(true);
@@ -262,15 +262,15 @@ public class BossFlying : MonoBehaviour
                 {
                     flyVelocity = initVelocity;
 
-                    lerpVelocytyTarget = flyVelocity * 3;
+                    lerpVelocityTarget = flyVelocity * 3;
                 }
                 else if (!atacking)
                 {
-                    lerpVelocytyTarget = flyVelocity;
+                    lerpVelocityTarget = flyVelocity;
                 }
                 else
                 {
-                    lerpVelocytyTarget = Vector2.zero;
+                    lerpVelocityTarget = Vector2.zero;
                 }
 
                 if (atackTime >= nextAtackTime)
@@ -286,7 +286,7 @@ public class BossFlying : MonoBehaviour
             }
             else
             {
-                lerpVelocytyTarget = flyVelocity * 3;
+                lerpVelocityTarget = flyVelocity * 3;
 
                 if (flyInTime >= nextFlyInTime)
                 {
@@ -298,7 +298,7 @@ public class BossFlying : MonoBehaviour
                 flyInTime += Time.fixedDeltaTime;
             }
 
-            rb.velocity = Vector2.Lerp(rb.velocity, lerpVelocytyTarget, Time.fixedDeltaTime * dirCorrectionSpeed);
+            rb.velocity = Vector2.Lerp(rb.velocity, lerpVelocityTarget, Time.fixedDeltaTime * dirCorrectionSpeed);
         }
         else if (!ps.isPlaying)
         {

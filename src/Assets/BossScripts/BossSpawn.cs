@@ -59,8 +59,8 @@ public class BossSpawn : MonoBehaviour
 
                 SpawnPlaceNum = Mathf.Clamp(SpawnPlaceNum, 0, spawnPlaces.Length -1);
 
-                Vector2 iter = spawnPlaces[SpawnPlaceNum];
-                bs.Spawn(iter, iter.x < float.Epsilon);
+                Vector2 spawnPlace = spawnPlaces[SpawnPlaceNum];
+                bs.Spawn(spawnPlace, spawnPlace.x < float.Epsilon);
             }
             else
             {
@@ -104,7 +104,7 @@ public class BossSpawn : MonoBehaviour
         return killedBosses;
     }
 
-    public void ResetossesKilled()
+    public void ResetBossesKilled()
     {
         killedBosses = 0;
     }

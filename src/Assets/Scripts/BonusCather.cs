@@ -23,7 +23,7 @@ public class BonusCather : MonoBehaviour
         if (coll.gameObject.tag == "Bonus")
         {
             BonusScript bs = coll.gameObject.GetComponent<BonusScript>();
-            if (!bs.IsCathaed())
+            if (!bs.IsCathed())
             {
                 bs.Catch();
                 BallScript[] bss = balls.transform.GetComponentsInChildren<BallScript>();
@@ -33,7 +33,7 @@ public class BonusCather : MonoBehaviour
                     case BonusScript.BonusType.Split:
                         for (int i = 0; i < bss.Length; i++)
                         {
-                            bss[i].BallSPlit(3, 30f);
+                            bss[i].BallSplit(3, 30f);
                         }
                         break;
 

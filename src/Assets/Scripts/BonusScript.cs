@@ -66,7 +66,7 @@ public class BonusScript : MonoBehaviour
         }
     }
 
-    public bool IsCathaed()
+    public bool IsCathed()
     {
         return cathed;
     }

@@ -23,7 +23,7 @@ public class BrickScript : MonoBehaviour
 
 	public bool							frozen = false;
 	public float						frozenTime;
-	private float						actFreazeTimer;
+	private float						actFreezeTimer;
 	private float						actCheaseTimer;
 	public bool							breakeble = true;
 	public float						respawnTime = 25f;
@@ -36,7 +36,7 @@ public class BrickScript : MonoBehaviour
 	public float						detonateRadius = 0f;
 	public float 						detonateDamage = 0f;
 
-	private Vector3 					targtPosition = Vector3.zero;
+	private Vector3 					targetPosition = Vector3.zero;
 
 	public bool							infinityBrick = false;
 	public float 						startHealth;
@@ -96,7 +96,7 @@ public class BrickScript : MonoBehaviour
 	void Awake()
 	{
 		colliders = GetComponents<Collider2D>();
-		actFreazeTimer = 0f;
+		actFreezeTimer = 0f;
 	}
 
 	void Start()
@@ -105,7 +105,7 @@ public class BrickScript : MonoBehaviour
 		{
 			started = true;
 			startTargetPos = transform.localPosition;
-			targtPosition = startTargetPos;
+			targetPosition = startTargetPos;
 			bodySR = transform.GetComponent<SpriteRenderer>();
 			shadowSR = transform.GetChild(transform.childCount-1).GetComponent<SpriteRenderer>();
 			localPSS = GetComponent<PlaySoundScript>();
@@ -191,12 +191,12 @@ public class BrickScript : MonoBehaviour
 
 	public void MoveBrick(Vector3 delta)
 	{
-		targtPosition += delta;
+		targetPosition += delta;
 	}
 
 	void FixedUpdate()
 	{
-		deltaPosition = targtPosition - transform.localPosition;
+		deltaPosition = targetPosition - transform.localPosition;
 
 		forceForAdding.x = 0;
 		forceForAdding.y = 0;
@@ -220,9 +220,9 @@ public class BrickScript : MonoBehaviour
 
 		if (frozen)
 		{
-			if (actFreazeTimer > 0)
+			if (actFreezeTimer > 0)
 			{
-				actFreazeTimer -= Time.fixedDeltaTime;
+				actFreezeTimer -= Time.fixedDeltaTime;
 			}
 			else
 			{
@@ -259,14 +259,14 @@ public class BrickScript : MonoBehaviour
 		}
 		frozen = false;
 		chease = false;
-		actFreazeTimer = 0;
+		actFreezeTimer = 0;
 		actCheaseTimer = 0;
 		material.material = brickMaterial;
 		ShowArmor(armored);
 		actHealth = startHealth;
 		rb.velocity = Vector2.zero;
-		targtPosition = startTargetPos;
-		transform.localPosition = targtPosition;
+		targetPosition = startTargetPos;
+		transform.localPosition = targetPosition;
 		this.gameObject.SetActive(true);
 		if (breakeble)
 		{
@@ -317,17 +317,17 @@ public class BrickScript : MonoBehaviour
 				} 
 				else 
 				{
-					Rigidbody2D ghitColliders = hitColliders[i].GetComponent<Rigidbody2D>();
-					if ((ghitColliders != null)&&(!(hitColliders[i].isTrigger)))
+					Rigidbody2D hitBody = hitColliders[i].GetComponent<Rigidbody2D>();
+					if ((hitBody != null)&&(!(hitColliders[i].isTrigger)))
 					{
 						Vector3 closest = hitColliders[i].bounds.ClosestPoint(transform.position);
-						ghitColliders.AddForceAtPosition((closest - transform.position)*detonateDamage*10/detonateRadius, closest);
+						hitBody.AddForceAtPosition((closest - transform.position)*detonateDamage*10/detonateRadius, closest);
 					}
 					
-					BrickScript bricks = hitColliders[i].GetComponent<BrickScript>();
-					if ((bricks != null)&&(bricks != this))
+					BrickScript brick = hitColliders[i].GetComponent<BrickScript>();
+					if ((brick != null)&&(brick != this))
 					{
-						bricks.NearBlow(transform.position, detonateDamage, detonateRadius);
+						brick.NearBlow(transform.position, detonateDamage, detonateRadius);
 					}
 				}
 			}
@@ -372,7 +372,7 @@ public class BrickScript : MonoBehaviour
 
 	public void Freeze()
 	{
-		actFreazeTimer += frozenTime;
+		actFreezeTimer += frozenTime;
 		if (!frozen)
 		{
 			frozen = true;				

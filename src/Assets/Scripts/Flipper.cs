@@ -51,7 +51,7 @@ public class Flipper : MonoBehaviour {
 	{
 		if(coll.tag == "Platform" && !cathed)
 		{
-			coll.transform.parent.GetComponent<PlayerController>().PlaformFlip(transform.position);
+			coll.transform.parent.GetComponent<PlayerController>().PlatformFlip(transform.position);
 			if(flippingSound)
 			{
 				sound.clip = flippingSound;

@@ -73,7 +73,7 @@ public class GlobalCtrl : MonoBehaviour
     public int lvlsOffset = 1;
     public int buddyLoacation;
 
-    public DateTime fistTime;
+    public DateTime firstTime;
     public int startsCounter;
 
     public bool initialized = false;
@@ -109,10 +109,10 @@ public class GlobalCtrl : MonoBehaviour
             difficult = new byte[60];
         }
 
-        public SaveData(int lvlSize, int pltaformsSize)
+        public SaveData(int lvlSize, int platformsSize)
         {
             coins = 0;
-            platforms = new bool[pltaformsSize];
+            platforms = new bool[platformsSize];
             stars = new byte[lvlSize];
             times = new float[lvlSize];
             difficult = new byte[lvlSize];
@@ -164,11 +164,11 @@ public class GlobalCtrl : MonoBehaviour
         if (!PlayerPrefs.HasKey("FirstTime"))
         {
             PlayerPrefs.SetString("FirstTime", System.DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture));
-            fistTime = System.DateTime.Now;
+            firstTime = System.DateTime.Now;
         }
         else
         {
-            fistTime = DateTime.Parse(PlayerPrefs.GetString("FirstTime", string.Empty), System.Globalization.CultureInfo.InvariantCulture);
+            firstTime = DateTime.Parse(PlayerPrefs.GetString("FirstTime", string.Empty), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         if (!PlayerPrefs.HasKey("BuggyLocation"))
@@ -377,7 +377,7 @@ public class GlobalCtrl : MonoBehaviour
         }
     }
 
-    public void PurcahsedMoney(int money)
+    public void PurchasedMoney(int money)
     {
         CheckCoins();
         saveData.coins += money;

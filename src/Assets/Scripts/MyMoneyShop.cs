@@ -65,7 +65,7 @@ public class MyMoneyShop : MonoBehaviour, IStoreListener
         {
             if (args.purchasedProduct.definition.id == packIds[i])
             {
-                GlobalCtrl.instance.PurcahsedMoney(packCoins[i]);
+                GlobalCtrl.instance.PurchasedMoney(packCoins[i]);
             }
         }
         return PurchaseProcessingResult.Complete;

@@ -45,7 +45,7 @@ public class PlayerController : MonoBehaviour
     Vector3 targetRotation;
     bool newPos;
     Vector3 autoPos;
-    float lowesY;
+    float lowestY;
     float platformSpeed;
     float platformAcc;
     Vector3 leftScale;
@@ -59,8 +59,8 @@ public class PlayerController : MonoBehaviour
     Vector3 platformScale = Vector3.one;
     float actBlowTime;
     Vector3 blowedPos;
-    float actReveseTime;
-    bool reveseControl;
+    float actReverseTime;
+    bool reverseControl;
     float actSnotTime;
     float snotSpeed;
     float actMaggotTime;
@@ -110,7 +110,7 @@ public class PlayerController : MonoBehaviour
         scaleDownTime = 0f;
         actMaggotTime = 0f;
         actSnotTime = 0f;
-        actReveseTime = 0f;
+        actReverseTime = 0f;
         actBlowTime = 0f;
         debuffIndicator.UpdateIndicator(0, 0f);
         debuffIndicator.UpdateIndicator(1, 0f);
@@ -132,13 +132,13 @@ public class PlayerController : MonoBehaviour
         if (ballsForAutoPlay != null)
         {
             autoPos = platform.position;
-            lowesY = float.MaxValue;
+            lowestY = float.MaxValue;
             foreach (Transform ball in ballsForAutoPlay.transform)
             {
-                if (lowesY > ball.position.y)
+                if (lowestY > ball.position.y)
                 {
                     autoPos.x = Mathf.Clamp(ball.position.x, midlePosition - fixedMoveAmplitude, midlePosition + fixedMoveAmplitude);
-                    lowesY = ball.position.y;
+                    lowestY = ball.position.y;
                 }
             }
             platform.position = autoPos;
@@ -170,7 +170,7 @@ public class PlayerController : MonoBehaviour
                 if (newPos)
                 {
                     targetPositionVector.x = Mathf.Clamp(pressPos.x, midlePosition - fixedMoveAmplitude, midlePosition + fixedMoveAmplitude);
-                    if (reveseControl)
+                    if (reverseControl)
                     {
                         targetPositionVector.x = -targetPositionVector.x;
                     }
@@ -198,7 +198,7 @@ public class PlayerController : MonoBehaviour
                         rightScale.x = buttonScale;
                         rightScale.y = buttonScale;
                     }
-                    if (reveseControl && Mathf.Abs(pressPos.x) > touchAreaMid)
+                    if (reverseControl && Mathf.Abs(pressPos.x) > touchAreaMid)
                     {
                         targetPositionVector.x = -targetPositionVector.x;
                     }
@@ -231,7 +231,7 @@ public class PlayerController : MonoBehaviour
         if (Input.GetAxis("Horizontal") < -float.Epsilon)
         {
             targetPositionVector.x = midlePosition - fixedMoveAmplitude;
-            if (reveseControl)
+            if (reverseControl)
             {
                 targetPositionVector.x = -targetPositionVector.x;
             }
@@ -239,22 +239,22 @@ public class PlayerController : MonoBehaviour
         if (Input.GetAxis("Horizontal") > float.Epsilon)
         {
             targetPositionVector.x = midlePosition + fixedMoveAmplitude;
-            if (reveseControl)
+            if (reverseControl)
             {
                 targetPositionVector.x = -targetPositionVector.x;
             }
         }
 
-        if (reveseControl)
+        if (reverseControl)
         {
-            if (actReveseTime > 0f)
+            if (actReverseTime > 0f)
             {
-                actReveseTime -= Time.deltaTime;
-                debuffIndicator.UpdateIndicator(2, actReveseTime);
+                actReverseTime -= Time.deltaTime;
+                debuffIndicator.UpdateIndicator(2, actReverseTime);
             }
             else
             {
-                reveseControl = false;
+                reverseControl = false;
             }
         }
 
@@ -359,9 +359,9 @@ public class PlayerController : MonoBehaviour
 
     public void ReverseControl(float time)
     {
-        actReveseTime += time;
-        reveseControl = true;
-        debuffIndicator.StartIndicator(2, actReveseTime);
+        actReverseTime += time;
+        reverseControl = true;
+        debuffIndicator.StartIndicator(2, actReverseTime);
         cathedDebuffs++;
     }
 
@@ -383,7 +383,7 @@ public class PlayerController : MonoBehaviour
         cathedDebuffs++;
     }
 
-    public void PlaformFlip(Vector3 pos)
+    public void PlatformFlip(Vector3 pos)
     {
         if (pos.x > platform.position.x)
         {

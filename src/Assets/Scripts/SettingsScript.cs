@@ -123,16 +123,16 @@ public class SettingsScript : MonoBehaviour
     }
     void Update()
     {
-        float tergetVolume = musicToggle.isOn ? 0 : -100;
+        float targetVolume = musicToggle.isOn ? 0 : -100;
 
         if(Mathf.Abs(arrowTarget.eulerAngles.z - difficultArrow.rotation.eulerAngles.z) > float.Epsilon)
         {
             difficultArrow.rotation = Quaternion.RotateTowards(difficultArrow.rotation, arrowTarget, Time.unscaledDeltaTime * 300f);
         }
 
-        if(Mathf.Abs(tergetVolume - actVolume) > float.Epsilon)
+        if(Mathf.Abs(targetVolume - actVolume) > float.Epsilon)
         {
-            actVolume = Mathf.MoveTowards(actVolume, tergetVolume, volumeTowSpeed * Time.deltaTime);
+            actVolume = Mathf.MoveTowards(actVolume, targetVolume, volumeTowSpeed * Time.deltaTime);
             GlobalCtrl.instance.audioMixer.SetFloat("MusicVolume", actVolume);
         }
     }
