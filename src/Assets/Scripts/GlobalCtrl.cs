@@ -45,7 +45,7 @@ public class GlobalCtrl : MonoBehaviour
 
     public float test;
 
-    bool[] pauseSource = new bool[5]; // 0 = game start, 1 = money shop, 2 = block bomb, 3 = drug, 4 = broken asteroid
+    bool[] pauseSource = new bool[5]; // 0 = game start, 1 = money shop, 2 = game menu, 3 = shop confirmation
     public static class PauseFlags
     {
         public const int StartMenu = 0;
@@ -228,7 +228,7 @@ public class GlobalCtrl : MonoBehaviour
         Camera.main.GetComponent<BlurOptimized>().enabled = true;
         Time.timeScale = 0;
 
-        if (pauseSource[0] || pauseSource[1])
+        if (pauseSource[PauseFlags.StartMenu] || pauseSource[1])
         {
             if (GetActLevel() > 0)
             {
@@ -247,7 +247,7 @@ public class GlobalCtrl : MonoBehaviour
             Time.timeScale = timeScaleTarget;
         }
 
-        if (!pauseSource[0] && !pauseSource[1])
+        if (!pauseSource[PauseFlags.StartMenu] && !pauseSource[1])
         {
             if (GetActLevel() > 0)
             {
