@@ -1,4 +1,4 @@
-// Jobs 11-13: bosses and their debuffs, ant builders, spiders; and the rules they rest on (BossScript/BossFlying
+// Bosses and their debuffs, ant builders, spiders; and the rules they rest on (BossScript/BossFlying
 // damage and death, what the debuffs do to the platform). Levels 2 and 3 (kinds 2, 3). BossSpawn's counts and the
 // debuff timers are in RulesTests.
 using System;

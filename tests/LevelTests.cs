@@ -1,4 +1,4 @@
-// Jobs of play on the brick levels (kind 1: level 1) and the infinity level (kind 5: level 5): continue, start,
+// Play on the brick levels (kind 1: level 1) and the infinity level (kind 5: level 5): continue, start,
 // platform control, ball and bricks, bonuses, win, lose, pause, the bonus shop, the buddy and ads.
 using System;
 using System.Linq;

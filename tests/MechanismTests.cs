@@ -1,4 +1,4 @@
-// Job 14: the mechanisms of level 4 (kind 4: levels 4, 9 ...; two fields from level 29 on) and the trigger fields that win it.
+// The mechanisms of level 4 (kind 4: levels 4, 9 ...; two fields from level 29 on) and the trigger fields that win it.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Rendering;

@@ -1,4 +1,4 @@
-// Jobs of the main menu: launch, settings, shops, rate us.
+// The main menu: launch, settings, shops, rate us.
 using System.Globalization;
 using System.IO;
 using System.Linq;

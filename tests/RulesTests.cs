@@ -1,4 +1,4 @@
-// The rules the play jobs rest on: GlobalCtrl's score and saved-data merge, brick damage and counts, the win
+// The rules play rests on: GlobalCtrl's score and saved-data merge, brick damage and counts, the win
 // conditions, the infinity level's stars, the platform's debuff timers and the boss counts.
 using System.Collections.Generic;
 using System.IO;
