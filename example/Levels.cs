@@ -502,8 +502,8 @@ namespace Example
             Sounds(w, 0.3f, 0.05f, Sound("wall hit", 0.2f));
         }
 
-        /// <summary>The player: children 0 platform (skin, collider, gun, snot), 1 touch buttons (0 left, 1 right),
-        /// then the bullets' holder, the bonus catcher, the debuff indicator and the coins text.</summary>
+        /// <summary>The player: children 0 platform (skin, collider, bonus catcher, gun, snot), 1 touch buttons (0 left, 1 right),
+        /// then the bullets' holder, the debuff indicator and the coins text.</summary>
         static GameObject Player(Transform canvas, Balls balls, GameObject bullet)
         {
             GameObject player = Go("Player", canvas, new Vector3(0f, -4f, 0f), typeof(PlayerController));
@@ -548,11 +548,7 @@ namespace Example
             gc.endAudio = Sound("gun hide", 0.3f);
             gc.fireAudio = new[] { Sound("gun shot 1", 0.1f), Sound("gun shot 2", 0.1f) };
 
-            GameObject catcher = Go("BonusCatcher", player.transform, new Vector3(0f, -0.3f, 0f), typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(BonusCather));
-            catcher.GetComponent<Rigidbody2D>().isKinematic = true;
-            catcher.GetComponent<BoxCollider2D>().size = new Vector2(6.5f, 0.3f);
-            catcher.GetComponent<BoxCollider2D>().isTrigger = true;
-            BonusCather bc = catcher.GetComponent<BonusCather>();
+            BonusCather bc = platform.AddComponent<BonusCather>();
             bc.prefRockBall = balls.rock;
             bc.prefRubberBall = balls.rubber;
             bc.prefWoodBall = balls.wood;

@@ -173,19 +173,29 @@ public class LevelTests : LevelTest
     {
         UnityEngine.Random.InitState(1);
         StartLevel(1);
-        Autoplay();
-        Click("Start");
-        BonusScript coin = Bricks.SelectMany(b => b.GetComponentsInChildren<BonusScript>()).First(b => b.bonus == BonusScript.BonusType.Coin);
-        int coins = coin.coinCost;
-        foreach (BonusScript.BonusType t in new[] { BonusScript.BonusType.Split, BonusScript.BonusType.RockBall, BonusScript.BonusType.PlatformScale })
-            Bricks.Single(b => b.GetComponentsInChildren<BonusScript>().Any(s => s.bonus == t)).SmashTest();
-        coin.GetComponentInParent<BrickScript>().SmashTest();
         Transform bonuses = GameObject.FindGameObjectWithTag("Bonuses").transform;
-        Assert.Equal(4, bonuses.childCount);
+        BonusScript[] coins = Bricks.SelectMany(b => b.GetComponentsInChildren<BonusScript>()).Where(b => b.bonus == BonusScript.BonusType.Coin).ToArray();
+        int cost = coins[0].coinCost;
+
+        // The platform waits at x 0 with the ball: a coin falling at the side goes past it, pays nothing and is gone.
+        coins[1].GetComponentInParent<BrickScript>().SmashTest();
         Assert.True(WaitUntil(() => bonuses.childCount == 0, 8f));
+        Assert.Equal("+ 0", TextOf("LevelCoins"));
+        Assert.Single(Balls);
+
+        // The game's autoplay, led by the falling bonus, puts the platform under each in turn.
+        Player.ballsForAutoPlay = bonuses.gameObject;
+        BrickScript[] caught = new[] { BonusScript.BonusType.Split, BonusScript.BonusType.RockBall, BonusScript.BonusType.PlatformScale }
+            .Select(t => Bricks.Single(b => b.GetComponentsInChildren<BonusScript>().Any(s => s.bonus == t)))
+            .Append(coins[0].GetComponentInParent<BrickScript>()).ToArray();
+        foreach (BrickScript brick in caught)
+        {
+            brick.SmashTest();
+            Assert.True(WaitUntil(() => bonuses.childCount == 0, 8f));
+        }
         Assert.Equal(3, Balls.Length);
         Assert.All(Balls, b => Assert.Equal(BallScript.BallType.Rock, b.ballType));
-        Assert.Equal("+ " + coins, TextOf("LevelCoins"));
+        Assert.Equal("+ " + cost, TextOf("LevelCoins"));
         Player.ballsForAutoPlay = null;
         Wait(0.1f);
         Assert.Equal(1.5f, Platform.localScale.x, 2);
